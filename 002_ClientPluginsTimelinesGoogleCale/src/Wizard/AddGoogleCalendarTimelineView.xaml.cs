@@ -1,0 +1,15 @@
+using Oblatix.ManicTime.Client.Main.Views;
+
+namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
+
+/// <summary>
+/// Interaction logic for AddGoogleCalendarTimelineView.xaml
+/// </summary>
+public partial class AddGoogleCalendarTimelineView : ViewControl
+{
+	public AddGoogleCalendarTimelineView()
+	{
+		// Builds the controls declared in the XAML, including AuthorizeBtn; must run first.
+		InitializeComponent();
+	}
+}

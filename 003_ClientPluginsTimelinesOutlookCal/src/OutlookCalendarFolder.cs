@@ -1,0 +1,25 @@
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    /// <summary>
+    /// Plain name and id holder for a calendar folder; both stay null until set.
+    /// </summary>
+    public class OutlookCalendarFolder
+    {
+        private string _name;
+        private string _id;
+
+        public string Name
+        {
+            get => _name;
+            set => _name = value;
+        }
+
+        public string Id
+        {
+            get => _id;
+            set => _id = value;
+        }
+
+        public OutlookCalendarFolder() { }
+    }
+}

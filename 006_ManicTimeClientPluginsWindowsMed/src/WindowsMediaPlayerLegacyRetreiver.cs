@@ -1,0 +1,62 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.Logging;
+using Plugins.Common;
+using System;
+using UIAComWrapper;
+
+namespace ManicTime.Client.Plugins.WindowsMediaPlayer;
+
+public class WindowsMediaPlayerLegacyRetreiver : IDocumentRetreiver
+{
+    readonly ILogger<WindowsMediaPlayerLegacyRetreiver> _logger;
+    readonly AutomationPath _descriptionPath;
+
+    public WindowsMediaPlayerLegacyRetreiver(ILoggerFactory loggerFactory)
+    {
+        _logger = loggerFactory.CreateLogger<WindowsMediaPlayerLegacyRetreiver>();
+
+        _descriptionPath = new AutomationPath(new[]
+        {
+            new AutomationNodeRule(ControlType.Pane),
+            new AutomationNodeRule(ControlType.Custom),
+            new AutomationNodeRule(ControlType.Edit)
+        }, _logger, false);
+    }
+
+    static bool MatchesApplication(ApplicationInfo application)
+    {
+        if (string.Equals(application.ProcessName, "wmplayer", StringComparison.OrdinalIgnoreCase))
+        {
+            const int minimumMajorVersion = 12;
+
+            return application.ProductMajorPart < minimumMajorVersion;
+        }
+
+        return false;
+    }
+
+    public DocumentInfo? GetDocument(ApplicationInfo application)
+    {
+        if (!MatchesApplication(application))
+            return null;
+
+        return GetDocumentFromProcess(application.WindowHandle);
+    }
+
+    public DocumentInfo? GetDocumentFromProcess(nint windowHandle)
+    {
+        string? trackString = _descriptionPath.GetTextValue(windowHandle);
+
+        if (trackString != null && !TimeSpan.TryParse(trackString, out TimeSpan _))
+        {
+            return new DocumentInfo()
+            {
+                DocumentGroupName = trackString,
+                DocumentName = trackString,
+                DocumentType = "Windows Media Player"
+            };
+        }
+
+        return null;
+    }
+}

@@ -1,0 +1,13 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace ManicTime.Client.Plugins.WindowsMediaPlayer;
+
+public class WindowsMediaPlayerPluginServiceConfigurator : IServiceConfigurator
+{
+    public void ConfigureServices(IServiceCollection services)
+    {
+        services.AddSingleton<IDocumentRetreiver, WindowsMediaPlayerRetreiver>();
+        services.AddSingleton<IDocumentRetreiver, WindowsMediaPlayerLegacyRetreiver>();
+    }
+}
