@@ -1,0 +1,53 @@
+using Example;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+var dataDir = "./data";
+var settings = new Dictionary<string, string>();
+var uiPaths = new List<string>();
+var numbers = new Dictionary<string, int>();
+var positional = new List<string>();
+for (var i = 0; i < args.Length; i++)
+{
+    switch (args[i])
+    {
+        case "--data": dataDir = args[++i]; break;
+        case "--setting":
+            var setting = args[++i].Split('=', 2);
+            settings[setting[0]] = setting[1];
+            break;
+        case "--ui": uiPaths.Add(args[++i]); break;
+        case "--pid" or "--handle" or "--version": numbers[args[i]] = int.Parse(args[++i]); break;
+        default: positional.Add(args[i]); break;
+    }
+}
+
+const string usage = "usage: example [--data DIR] [--setting KEY=VALUE]... document <process> <window title> [--pid N] [--handle N] [--version MAJOR] [--ui Pane/Group/Edit=TEXT]...";
+if (positional.Count == 0)
+{
+    Console.Error.WriteLine(usage);
+    return 2;
+}
+
+using var host = new PluginHost(dataDir, settings);
+switch (positional[0])
+{
+    case "document" when positional.Count == 3:
+        var application = new ApplicationInfo
+        {
+            ProcessName = positional[1],
+            WindowTitle = positional[2],
+            ProcessId = numbers.TryGetValue("--pid", out var pid) ? pid : Environment.ProcessId,
+            WindowHandle = numbers.GetValueOrDefault("--handle"),
+            ProductMajorPart = numbers.GetValueOrDefault("--version")
+        };
+        foreach (var uiPath in uiPaths)
+            PluginHost.AddUiPath(application.WindowHandle, uiPath);
+        var document = host.FindDocument(application);
+        Console.WriteLine(document == null
+            ? "no document"
+            : $"{document.DocumentGroupName} | {document.DocumentName} | {document.DocumentType}");
+        return 0;
+    default:
+        Console.Error.WriteLine(usage);
+        return 2;
+}
