@@ -1,4 +1,5 @@
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
@@ -14,7 +15,7 @@ namespace Example;
 /// </summary>
 public sealed class PluginHost : IDisposable
 {
-    public static readonly string[] PartAssemblies = ["Plugins.Visio", "Plugins.WindowsMediaPlayer"];
+    public static readonly string[] PartAssemblies = ["Plugins.CustomTitle", "Plugins.Visio", "Plugins.WindowsMediaPlayer"];
 
     private readonly ServiceProvider services;
 
@@ -22,6 +23,7 @@ public sealed class PluginHost : IDisposable
     {
         var collection = new ServiceCollection();
         collection.AddLogging();
+        collection.AddSingleton(new GlobalAppSettings(Path.GetFullPath(dataDir), settings));
 
         var plugins = new List<(Type Type, PluginContext Context)>();
         foreach (var name in PartAssemblies)
@@ -33,10 +35,7 @@ public sealed class PluginHost : IDisposable
             {
                 if (typeof(IServiceConfigurator).IsAssignableFrom(type))
                 {
-                    var configurator = type.GetConstructor([typeof(PluginContext)]) is { } withContext
-                        ? withContext.Invoke([context])
-                        : Activator.CreateInstance(type)!;
-                    ((IServiceConfigurator)configurator).ConfigureServices(collection);
+                    ((IServiceConfigurator)Create(new ServiceCollection().BuildServiceProvider(), type, context)).ConfigureServices(collection);
                 }
                 if (type.IsDefined(typeof(PluginAttribute)))
                     plugins.Add((type, context));
@@ -44,8 +43,13 @@ public sealed class PluginHost : IDisposable
         }
 
         services = collection.BuildServiceProvider();
-        Plugins = plugins.Select(p => ActivatorUtilities.CreateInstance(services, p.Type, p.Context)).ToArray();
+        Plugins = plugins.Select(p => Create(services, p.Type, p.Context)).ToArray();
     }
+
+    /// <summary>Creates a part's class from the container, handing it the part's context where it takes one.</summary>
+    private static object Create(IServiceProvider provider, Type type, PluginContext context) =>
+        ActivatorUtilities.CreateInstance(provider, type,
+            type.GetConstructors().SelectMany(c => c.GetParameters()).Any(p => p.ParameterType == typeof(PluginContext)) ? [context] : []);
 
     public IServiceProvider Services => services;
 

@@ -32,20 +32,24 @@ using var host = new PluginHost(dataDir, settings);
 switch (positional[0])
 {
     case "document" when positional.Count == 3:
-        var application = new ApplicationInfo
-        {
-            ProcessName = positional[1],
-            WindowTitle = positional[2],
-            ProcessId = numbers.TryGetValue("--pid", out var pid) ? pid : Environment.ProcessId,
-            WindowHandle = numbers.GetValueOrDefault("--handle"),
-            ProductMajorPart = numbers.GetValueOrDefault("--version")
-        };
+        var windowHandle = (nint)numbers.GetValueOrDefault("--handle");
         foreach (var uiPath in uiPaths)
-            PluginHost.AddUiPath(application.WindowHandle, uiPath);
-        var document = host.FindDocument(application);
-        Console.WriteLine(document == null
-            ? "no document"
-            : $"{document.DocumentGroupName} | {document.DocumentName} | {document.DocumentType}");
+            PluginHost.AddUiPath(windowHandle, uiPath);
+        // With standard input redirected, each line of it is another title of the same window.
+        for (var title = positional[2]; title != null; title = Console.IsInputRedirected ? Console.In.ReadLine() : null)
+        {
+            var document = host.FindDocument(new ApplicationInfo
+            {
+                ProcessName = positional[1],
+                WindowTitle = title,
+                ProcessId = numbers.TryGetValue("--pid", out var pid) ? pid : Environment.ProcessId,
+                WindowHandle = windowHandle,
+                ProductMajorPart = numbers.GetValueOrDefault("--version")
+            });
+            Console.WriteLine(document == null
+                ? "no document"
+                : $"{document.DocumentGroupName} | {document.DocumentName} | {document.DocumentType}");
+        }
         return 0;
     default:
         Console.Error.WriteLine(usage);

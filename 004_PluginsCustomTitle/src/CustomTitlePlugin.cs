@@ -8,11 +8,12 @@ using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
+using Resource = Plugins.CustomTitle.CustomTitlePlugin.Texts;
 
 namespace Plugins.CustomTitle;
 
 [Plugin]
-public class CustomTitlePlugin : IDisposable
+public partial class CustomTitlePlugin : IDisposable
 {
     private readonly CustomTitleRetreiver _customTitleRetriever;
     private readonly JumpListRecentFileRetriever _jumpListRecentFileRetriever;
