@@ -1,3 +1,4 @@
+using System.Globalization;
 using Example;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
@@ -21,7 +22,12 @@ for (var i = 0; i < args.Length; i++)
     }
 }
 
-const string usage = "usage: example [--data DIR] [--setting KEY=VALUE]... document <process> <window title> [--pid N] [--handle N] [--version MAJOR] [--ui Pane/Group/Edit=TEXT]...";
+const string usage = """
+    usage: example [--data DIR] [--setting KEY=VALUE]... COMMAND
+      document <process> <window title> [--pid N] [--handle N] [--version MAJOR] [--ui Pane/Group/Edit=TEXT]...
+      dayview <timeline.json> <from> <to>
+      activities <timeline.json> <first day> <last day>
+    """;
 if (positional.Count == 0)
 {
     Console.Error.WriteLine(usage);
@@ -49,6 +55,28 @@ switch (positional[0])
             Console.WriteLine(document == null
                 ? "no document"
                 : $"{document.DocumentGroupName} | {document.DocumentName} | {document.DocumentType}");
+        }
+        return 0;
+    case "dayview" when positional.Count == 4:
+        var dayViewTimeline = host.LoadTimeline(positional[1]);
+        foreach (var (result, error) in host.LoadDayView(dayViewTimeline, DateTime.Parse(positional[2], CultureInfo.InvariantCulture), DateTime.Parse(positional[3], CultureInfo.InvariantCulture)))
+        {
+            if (error != null)
+                Console.WriteLine($"error: {error.GetBaseException().GetType().Name}: {error.GetBaseException().Message}");
+            foreach (var activity in result?.Activities ?? [])
+                Console.WriteLine(PluginHost.Format(activity));
+        }
+        return 0;
+    case "activities" when positional.Count == 4:
+        var activitiesTimeline = host.LoadTimeline(positional[1]);
+        try
+        {
+            foreach (var activity in host.FetchActivities(activitiesTimeline, DateTime.Parse(positional[2], CultureInfo.InvariantCulture), DateTime.Parse(positional[3], CultureInfo.InvariantCulture)))
+                Console.WriteLine(PluginHost.Format(activity));
+        }
+        catch (Exception error)
+        {
+            Console.WriteLine($"error: {error.GetBaseException().GetType().Name}: {error.GetBaseException().Message}");
         }
         return 0;
     default:

@@ -172,6 +172,8 @@ public static class ExchangeCalendarImporter
             // Start is converted to local time before comparison with the shifted day start, as
             // the service returns times in another kind.
             if (item.IsAllDayEvent && (from.GetShiftedTime(dayStartShift) != item.Start.ToLocalTime())) continue;
+            // Timed items of the neighbouring days, fetched by the widened window, are dropped.
+            if (!item.IsAllDayEvent && (item.End.ToLocalTime() <= from || item.Start.ToLocalTime() >= to)) continue;
 
             var activity = getNewActivity();
             activity.SourceId = item.ItemId.Id;

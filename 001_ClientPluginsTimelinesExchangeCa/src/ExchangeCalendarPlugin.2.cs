@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using Finkit.ManicTime.Plugins.Timelines;
 using ManicTime;
 using ManicTime.Office365Calendar;
@@ -19,6 +20,7 @@ public class ExchangeCalendarPluginServiceConfigurator : IServiceConfigurator
         services.AddSingleton<Office365Authentication>();
         services.AddSingleton<Office365Credentials>();
         services.AddSingleton<DataAccessApi>();
+        services.AddSingleton<IPE, PasswordEncoding>();
         services.AddSingleton<Office365CalendarService>();
         services.AddTransient<Wizard.AddExchangeCalendarSourceTimelineViewModel>();
         services.AddSingleton<ExchangeCalendarActivityFetcher>();

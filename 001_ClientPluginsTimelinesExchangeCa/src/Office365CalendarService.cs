@@ -3,10 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Client.Main.Logic;
-using Oblatix.ManicTime.Client.Timelines.Messaging;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Main.Logic;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Time;
 using ManicTime.Office365Calendar;
 using ManicTime.Office365Calendar.Models;
 using TimeZone = ManicTime.Office365Calendar.Models.Office365TimeZone;
@@ -19,17 +25,42 @@ public class Office365CalendarService
     private readonly Office365Credentials _credentials;
     private readonly TimelinesMessageClient _timelinesMessageClient;
     private readonly DataAccessApi _dataAccessApi;
+    private readonly IPE _ipe;
+    private readonly GlobalAppSettings _globalAppSettings;
 
     public Office365CalendarService(
         Office365Credentials            globCredentials,
         Office365Authentication         authentication,
         TimelinesMessageClient          timelinesMessageClient,
-        DataAccessApi                   dataAccessApi)
+        DataAccessApi                   dataAccessApi,
+        IPE                             ipe,
+        GlobalAppSettings               globalAppSettings)
     {
         _credentials            = globCredentials;
         _authentication         = authentication;
         _timelinesMessageClient = timelinesMessageClient;
         _dataAccessApi          = dataAccessApi;
+        _ipe                    = ipe;
+        _globalAppSettings      = globalAppSettings;
+    }
+
+    /// <summary>
+    /// The timeline's activities of each day from startDate to endDate, imported as the day view
+    /// imports them; a timeline that holds a token hands its saved credentials over first.
+    /// </summary>
+    public Activity[] ReadFromCalendar(Timeline timeline, int startDate, int endDate, Func<Group> getGroup, Func<Activity> getActivity)
+    {
+        var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+        if (exchangeCalendarTimeline.AccessToken != null)
+            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+
+        var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+        return Enumerable.Range(startDate, endDate - startDate + 1)
+            .SelectMany(day => ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, getGroup, getActivity,
+                WindowsDayStartShiftHelper.AsStartDateTime(day, dayStartShift),
+                WindowsDayStartShiftHelper.AsEndDateTime(day, dayStartShift),
+                this, _ipe.DecryptPassword, dayStartShift))
+            .ToArray();
     }
 
     /// <summary>

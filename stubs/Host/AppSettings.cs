@@ -16,7 +16,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
 
     public class GlobalAppSettings(string dataDir, IReadOnlyDictionary<string, string> settings)
     {
-        public IGlobalAppSettingsSnapshot GetSnapshot() => new Snapshot(dataDir, settings);
+        public IGlobalAppSettingsSnapshot GetSnapshot(object? owner = null, bool reload = false) => new Snapshot(dataDir, settings);
 
         public IDisposable SafeSubscribe(Action<IGlobalAppSettingsSnapshot> onChanged) => new Subscription();
 

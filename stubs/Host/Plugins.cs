@@ -24,14 +24,20 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
     /// <summary>Where a part's assembly is, and the folder the host gives it for its own files.</summary>
     public class PluginContext
     {
-        public PluginContext(string assemblyDir, string contentDir)
+        public PluginContext(string assemblyDir, string contentDir, PluginSpec spec)
         {
             AssemblyDir = assemblyDir;
             ContentDir = contentDir;
+            Spec = spec;
         }
 
         public string AssemblyDir { get; }
 
         public string ContentDir { get; }
+
+        public PluginSpec Spec { get; }
     }
+
+    /// <summary>Names the part that registered a type.</summary>
+    public record PluginSpec(string AssemblyName);
 }

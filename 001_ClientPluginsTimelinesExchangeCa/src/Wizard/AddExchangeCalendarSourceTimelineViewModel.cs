@@ -1,12 +1,12 @@
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
 using ManicTime.Office365Calendar;
 using System;
 using System.Collections.Concurrent;
@@ -15,7 +15,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using ColorHelper = Oblatix.ManicTime.Shared.Helpers.ColorHelper;
+using ColorHelper = Finkit.ManicTime.Shared.Helpers.ColorHelper;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 
@@ -266,17 +266,17 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         {
             // A new timeline is created only when none is being edited. In both cases the settings
             // below are written onto the same instance.
-            ExchangeCalendarTimeline exchangeCalendarTimeline = base.State.EditedTimeline != (Timeline) null ? (ExchangeCalendarTimeline) base.State.EditedTimeline : (ExchangeCalendarTimeline) timelineFactory.Create("Exchange", "Exchange");
+            ExchangeCalendarTimeline exchangeCalendarTimeline = base.State.EditedTimeline != (Timeline) null ? (ExchangeCalendarTimeline) base.State.EditedTimeline : (ExchangeCalendarTimeline) timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.SourceTypeName);
             if (base.State.EditedTimeline == (Timeline) null)
-                exchangeCalendarTimeline.SourceTypeName = "Exchange";
+                exchangeCalendarTimeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
             exchangeCalendarTimeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Office 365"];
             // An empty interval defaults to 3600 seconds, which is one hour.
             exchangeCalendarTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 3600 : int.Parse(UpdateInterval));
-            // The legacy "Username" and "Password" properties are removed so that only token-based
+            // The legacy "username" and "password" properties are removed so that only token-based
             // credentials are persisted on the timeline.
             exchangeCalendarTimeline.SerializedTokenCacheFormat = credentials.SerializedTokenCacheFormat;
-            ((ConcurrentDictionary<string, object>) exchangeCalendarTimeline.Properties).TryRemove("Username", out object _);
-            ((ConcurrentDictionary<string, object>) exchangeCalendarTimeline.Properties).TryRemove("Password", out object _);
+            ((ConcurrentDictionary<string, object>) exchangeCalendarTimeline.Properties).TryRemove("username", out object _);
+            ((ConcurrentDictionary<string, object>) exchangeCalendarTimeline.Properties).TryRemove("password", out object _);
             exchangeCalendarTimeline.AccessToken = credentials.AccessToken;
             if (credentials.SerializedTokenCache != null)
                 exchangeCalendarTimeline.SerializedTokenCache = credentials.SerializedTokenCache.Select(a => (int) a).ToArray();
