@@ -53,6 +53,8 @@ public class ExchangeCalendarTests
             "2026-12-10 00:00 - 2026-12-11 00:00 | Holiday | Work #3366FF | inactive",
             "2026-12-10 18:00 - 2026-12-10 19:00 | Gym | Private #33AA33"
         ], test.DayView(test.Timeline(Token(""", "SelectedCalendars": ["work", "private"]""")), "2026-12-10", "2026-12-11"));
+        Assert.IsType<ClientPlugins.Timelines.ExchangeCalendar.Wizard.AddExchangeCalendarSourceTimelineViewModel>(
+            test.Host.Registry.AddTimelineViewModelFactories[ExchangeCalendarLoaderPluginConstants.SourceTypeName]());
     }
 
     [Fact]
