@@ -1,13 +1,13 @@
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.DayStartShifting;
-using Oblatix.ManicTime.Shared.ManicTimeGrammar;
-using Oblatix.ManicTime.Shared.Time;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.ManicTimeGrammar;
+using Finkit.ManicTime.Shared.Time;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +42,7 @@ public class GoogleCalendarActivityFetcher : IActivityFetcher
             // Each day's window comes from the same day-start shift, so one day's end lines up
             // with the next day's start. The shift is read once per enumeration, so a settings
             // change takes effect on the next call.
-            var activities = googleCalendarImporter.GetEvents((timeline as GoogleCalendarTimeline).TimelineKey, () => timelineEntityFactory.Create<Oblatix.ManicTime.Plugins.Groups.Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), (timeline as GoogleCalendarTimeline).CalendarsToShow, WindowsDayStartShiftHelper.AsStartDateTime(date, (TimeSpan)dayStartShift), WindowsDayStartShiftHelper.AsEndDateTime(date, (TimeSpan)dayStartShift));
+            var activities = googleCalendarImporter.GetEvents((timeline as GoogleCalendarTimeline).TimelineKey, () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), (timeline as GoogleCalendarTimeline).CalendarsToShow, WindowsDayStartShiftHelper.AsStartDateTime(date, (TimeSpan)dayStartShift), WindowsDayStartShiftHelper.AsEndDateTime(date, (TimeSpan)dayStartShift));
 
             // Latest-ending events come first within a day, to match the newest-day-first walk.
             foreach (var a in activities.OrderByDescending(x => x.EndTime))

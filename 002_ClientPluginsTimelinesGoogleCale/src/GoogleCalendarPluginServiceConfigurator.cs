@@ -25,5 +25,6 @@ public class GoogleCalendarPluginServiceConfigurator : IServiceConfigurator
         services.AddSingleton<GoogleCalendarImporter>();
         services.AddSingleton<GoogleCalendarDayViewLoader>();
         services.AddSingleton<GoogleCalendarActivityFetcher>();
+        services.AddTransient<Wizard.AddGoogleCalendarTimelineViewModel>();
     }
 }

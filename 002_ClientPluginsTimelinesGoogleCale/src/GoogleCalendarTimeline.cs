@@ -1,5 +1,5 @@
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
