@@ -27,7 +27,7 @@ namespace Example;
 /// </summary>
 public sealed class PluginHost : IDisposable
 {
-    public static readonly string[] PartAssemblies = ["ClientPlugins.Timelines.ExchangeCalendar", "ClientPlugins.Timelines.GoogleCalendar", "Plugins.CustomTitle", "Plugins.Visio", "Plugins.WindowsMediaPlayer"];
+    public static readonly string[] PartAssemblies = ["ClientPlugins.Timelines.ExchangeCalendar", "ClientPlugins.Timelines.GoogleCalendar", "ClientPlugins.Timelines.OutlookCalendar", "Plugins.CustomTitle", "Plugins.Visio", "Plugins.WindowsMediaPlayer"];
 
     private readonly ServiceProvider services;
 

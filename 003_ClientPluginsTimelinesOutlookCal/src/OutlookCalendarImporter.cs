@@ -98,8 +98,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 				}
 
 				// Prepare the filter
-				string filter = "[End] >=" + "'" + to.ToString("g") + "'"
-					+ " AND [Start] <=" + "'" + from.ToString("g") + "'";
+				string filter = "[End] >=" + "'" + from.ToString("g") + "'"
+					+ " AND [Start] <=" + "'" + to.ToString("g") + "'";
 
 				foreach (OutlookCalendar outlookCalendar in outlookCalendars)
 				{

@@ -210,8 +210,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         OutlookCalendarTimeline newTimeline;
         if (State.EditedTimeline == null)
         {
-          newTimeline                = (OutlookCalendarTimeline)timelineFactory.Create("OutlookCalendar", "OutlookCalendar");
-          newTimeline.SourceTypeName = "OutlookCalendar";
+          newTimeline                = (OutlookCalendarTimeline)timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.SourceTypeName);
+          newTimeline.SourceTypeName = OutlookCalendarPlugin.SourceTypeName;
         }
         else
         {

@@ -1,4 +1,3 @@
-using ClientPlugins.Timelines.OutlookCalendar.Controls;
 using System.ComponentModel;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
