@@ -160,6 +160,9 @@ public sealed class PluginHost : IDisposable
         $"{activity.StartTime:yyyy-MM-dd HH:mm} - {activity.EndTime:yyyy-MM-dd HH:mm} | {activity.DisplayName} | {activity.Group?.DisplayName} #{activity.Group?.Color:X6}"
         + (activity.IsActive ? "" : " | inactive");
 
+    /// <summary>An error as the example prints it: error: TYPE: MESSAGE, of the exception at its root.</summary>
+    public static string Format(Exception error) => $"error: {error.GetBaseException().GetType().Name}: {error.GetBaseException().Message}";
+
     /// <summary>A path such as Pane/Group/Edit=TEXT adds a chain of elements under the window, the last with TEXT.</summary>
     public static void AddUiPath(nint windowHandle, string uiPath)
     {

@@ -62,7 +62,7 @@ switch (positional[0])
         foreach (var (result, error) in host.LoadDayView(dayViewTimeline, DateTime.Parse(positional[2], CultureInfo.InvariantCulture), DateTime.Parse(positional[3], CultureInfo.InvariantCulture)))
         {
             if (error != null)
-                Console.WriteLine($"error: {error.GetBaseException().GetType().Name}: {error.GetBaseException().Message}");
+                Console.WriteLine(PluginHost.Format(error));
             foreach (var activity in result?.Activities ?? [])
                 Console.WriteLine(PluginHost.Format(activity));
         }
@@ -76,7 +76,7 @@ switch (positional[0])
         }
         catch (Exception error)
         {
-            Console.WriteLine($"error: {error.GetBaseException().GetType().Name}: {error.GetBaseException().Message}");
+            Console.WriteLine(PluginHost.Format(error));
         }
         return 0;
     default:

@@ -98,7 +98,7 @@ public class ExchangeCalendarTests
     {
         using var test = Host();
         Assert.Equal(["error: Exception: Configuration not recognized"],
-            test.DayView(test.Timeline("""{ "typeName": "ManicTime/ExchangeCalendar" }"""), "2026-12-10", "2026-12-11"));
+            test.DayView(test.Timeline($$"""{ "typeName": "{{ExchangeCalendarLoaderPluginConstants.TimelineTypeName}}" }"""), "2026-12-10", "2026-12-11"));
         // An expired token needs a sign-in, which can't reach Microsoft from here.
         Assert.StartsWith("error: ", Assert.Single(test.DayView(test.Timeline(Token(validUntil: "2020-01-01T00:00:00Z")), "2026-12-10", "2026-12-11")));
     }

@@ -5,8 +5,8 @@ namespace Tests;
 
 public class OutlookCalendarTests
 {
-    private const string Timeline = """
-        { "typeName": "ManicTime/OutlookCalendar", "properties": { "UrlPatterns": [
+    private const string Timeline = $$"""
+        { "typeName": "{{OutlookCalendarPlugin.TimelineTypeName}}", "properties": { "UrlPatterns": [
           { "Name": "Calendar", "Color": 16711680, "OutlookCalendarId": null },
           { "Name": "Team", "Color": 65280, "OutlookCalendarId": "team-id" } ] } }
         """;

@@ -34,11 +34,11 @@ public sealed class TestHost : IDisposable
         return Host.LoadTimeline(path);
     }
 
-    /// <summary>The day view of the timeline as the example prints it, errors as "error: TYPE: MESSAGE".</summary>
+    /// <summary>The day view of the timeline as the example prints it.</summary>
     public string[] DayView(Timeline timeline, string from, string to) =>
         Host.LoadDayView(timeline, DateTime.Parse(from), DateTime.Parse(to))
             .SelectMany(r => (r.Result?.Activities.Select(PluginHost.Format) ?? [])
-                .Concat(r.Error == null ? [] : [$"error: {r.Error.GetBaseException().GetType().Name}: {r.Error.GetBaseException().Message}"]))
+                .Concat(r.Error == null ? [] : [PluginHost.Format(r.Error)]))
             .ToArray();
 
     /// <summary>Runs an action and returns what it wrote to standard error.</summary>
