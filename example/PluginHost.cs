@@ -94,8 +94,6 @@ public sealed class PluginHost : IDisposable
 
     private static Func<T> Factory<T>(IServiceProvider provider) where T : notnull => () => provider.GetRequiredService<T>();
 
-    public IServiceProvider Services => services;
-
     public TimelineRegistry Registry { get; } = new();
 
     public object[] Plugins { get; }

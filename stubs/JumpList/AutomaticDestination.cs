@@ -10,7 +10,6 @@ namespace JumpList.Automatic
     {
         public AutomaticDestination(string sourceFile)
         {
-            SourceFile = sourceFile;
             Entries = File.ReadAllLines(sourceFile)
                 .Select(line => line.Split('\t', 2))
                 .Where(columns => columns.Length == 2)
@@ -18,8 +17,6 @@ namespace JumpList.Automatic
                     DateTime.Parse(columns[0], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal)))
                 .ToArray();
         }
-
-        public string SourceFile { get; }
 
         public AutomaticDestinationEntry[] Entries { get; }
     }
