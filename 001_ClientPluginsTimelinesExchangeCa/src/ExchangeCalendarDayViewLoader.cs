@@ -56,9 +56,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                 LoadForTimeline(
                                     timelineWithTimestamp.Key, 
                                     fromLocalTime, toLocalTime, resultDictionary);
-                            // The callback is called exactly once, with a null exception only when
-                            // every timeline loaded.
-                            onLoadComplete(resultDictionary, null);
                         }
                         catch (Exception e)
                         {
@@ -66,7 +63,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                             // callback still receives the results gathered so far, together with
                             // the exception.
                             onLoadComplete(resultDictionary, e);
+                            return;
                         }
+                        // The callback is called exactly once, with a null exception only when
+                        // every timeline loaded; it is outside the try, so its own exception is
+                        // never reported back to it as a load failure.
+                        onLoadComplete(resultDictionary, null);
                     }
             );
         }

@@ -178,7 +178,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
                 credentials.SetGlobalCredentialsFromTimelineOptions(editedTimeline);
             // When editing an existing timeline, the stored credentials are reused. The connection
             // is tested at once without prompting the user, and the Test button is disabled until
-            // that attempt fails.
+            // that attempt fails; pressing it then signs in interactively.
             getTokenSilently = true;
             Test();
             TestConnectionCommand.CanExecute = false;
@@ -203,7 +203,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
                 // ConfigureAwait(false) means the code after this await may run off the UI thread.
                 // Later property setters and the Dispatcher.Invoke in the catch block depend on
                 // that. The flag asks for interactive sign-in only when the token is not being
-                // taken silently.
+                // taken silently, which holds for the automatic attempt alone.
                 await auth.RefreshTokenSilentlyAsync(!getTokenSilently, authCancellationTokenSource.Token).ConfigureAwait(false);
                 await ReloadCalendars().ConfigureAwait(false);
                 IsAuthSuccess = true;
@@ -225,6 +225,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             ShowCancelButton = false;
             IsRefreshing = false;
             authCancellationTokenSource = null;
+            getTokenSilently = false;
         }
     }
 
