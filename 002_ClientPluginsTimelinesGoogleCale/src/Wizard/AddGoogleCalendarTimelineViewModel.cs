@@ -159,7 +159,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             if (!isNewTimeline)
             {
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current[StringResolver.GetString(32891)] : State.EditedTimeline.DisplayName;
-                await LoadCalendars();
+                // A failed load (offline, or a stored token that is expired or revoked) is shown
+                // as the error, as it is after a sign-in.
+                try
+                {
+                    await LoadCalendars();
+                }
+                catch (System.Exception ex)
+                {
+                    Error = ex;
+                }
             }
 
             // Sign-in is only offered for a new timeline. Existing timelines keep the account they
@@ -196,11 +205,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 cancellationTokenSource = null;
             }
 
-            // Calendars are loaded even after a cancelled or failed sign-in, so a load failure can
-            // replace an earlier sign-in error in Error.
+            // Calendars are loaded only after a successful sign-in: without a credential, loading
+            // them would start a new sign-in that cannot be cancelled.
             try
             {
-                await LoadCalendars();
+                if (credential != null)
+                    await LoadCalendars();
             }
             catch (System.Exception ex)
             {
@@ -244,9 +254,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // when an existing timeline is edited.
             timeline.UpdateInterval = System.TimeSpan.FromMinutes(ConstantTable.GetInt32(6));
 
-            // CalendarList must already be loaded here. If it is still null when this runs, this
-            // line throws.
-            var selectedCalendars = CalendarList.Where(i => i.IsChecked).ToArray();
+            // A calendar list that never loaded counts as no calendar checked.
+            var selectedCalendars = CalendarList?.Where(i => i.IsChecked).ToArray() ?? [];
 
             // At least one calendar must be checked. Otherwise the error is shown and the wizard
             // stays on this page.
