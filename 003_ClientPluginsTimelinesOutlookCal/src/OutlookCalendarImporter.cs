@@ -219,6 +219,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 						calendarItem = ComObjInvoke(filteredItems, "GetNext", System.Reflection.BindingFlags.InvokeMethod, null);
 					}
 
+					Marshal.ReleaseComObject(filteredItems);
 					Marshal.ReleaseComObject(folderItems);
 					Marshal.ReleaseComObject(calendarFolder);
 				}
