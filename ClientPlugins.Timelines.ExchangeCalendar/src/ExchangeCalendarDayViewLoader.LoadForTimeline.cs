@@ -22,7 +22,7 @@ public partial class ExchangeCalendarDayViewLoader
         var activities = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline,
             () => _timelineEntityFactory.Create<Group>(timeline),
             () => _timelineEntityFactory.Create<Activity>(timeline),
-            fromLocalTime, toLocalTime, _office365CalendarService, _ipe.DecryptPassword,
+            fromLocalTime, toLocalTime, _office365CalendarService, _passwordEncoding.DecryptPassword,
             _globalAppSettings.GetSnapshot().GetDayStartShift());
 
         resultDictionary[timeline] = new DayViewLoadResult(activities, Array.Empty<Folder>(), null);

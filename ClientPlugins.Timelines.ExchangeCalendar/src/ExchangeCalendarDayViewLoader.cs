@@ -24,19 +24,19 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
         private readonly Office365CalendarService _office365CalendarService;
-        private readonly IPE _ipe;
+        private readonly IPasswordEncoding _passwordEncoding;
         private readonly GlobalAppSettings _globalAppSettings;
 
         public ExchangeCalendarDayViewLoader(
             ITimelineEntityFactory timelineEntityFactory,
             Office365Credentials credentials,
             Office365CalendarService office365CalenderService, 
-            IPE iIpe, 
+            IPasswordEncoding passwordEncoding, 
             GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _office365CalendarService = office365CalenderService;
-            _ipe = iIpe;
+            _passwordEncoding = passwordEncoding;
             _globalAppSettings = globalAppSettings;
             _credentials = credentials;
         }

@@ -18,7 +18,7 @@ public class ExchangeCalendarPluginServiceConfigurator : IServiceConfigurator
         services.AddSingleton<Office365Authentication>();
         services.AddSingleton<Office365Credentials>();
         services.AddSingleton<DataAccessApi>();
-        services.AddSingleton<IPE, PasswordEncoding>();
+        services.AddSingleton<IPasswordEncoding, PasswordEncoding>();
         services.AddSingleton<Office365CalendarService>();
         services.AddTransient<Wizard.AddExchangeCalendarSourceTimelineViewModel>();
         services.AddSingleton<ExchangeCalendarActivityFetcher>();

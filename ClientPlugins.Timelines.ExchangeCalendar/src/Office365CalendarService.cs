@@ -25,7 +25,7 @@ public class Office365CalendarService
     private readonly Office365Credentials _credentials;
     private readonly TimelinesMessageClient _timelinesMessageClient;
     private readonly DataAccessApi _dataAccessApi;
-    private readonly IPE _ipe;
+    private readonly IPasswordEncoding _passwordEncoding;
     private readonly GlobalAppSettings _globalAppSettings;
 
     public Office365CalendarService(
@@ -33,14 +33,14 @@ public class Office365CalendarService
         Office365Authentication         authentication,
         TimelinesMessageClient          timelinesMessageClient,
         DataAccessApi                   dataAccessApi,
-        IPE                             ipe,
+        IPasswordEncoding               passwordEncoding,
         GlobalAppSettings               globalAppSettings)
     {
         _credentials            = globCredentials;
         _authentication         = authentication;
         _timelinesMessageClient = timelinesMessageClient;
         _dataAccessApi          = dataAccessApi;
-        _ipe                    = ipe;
+        _passwordEncoding       = passwordEncoding;
         _globalAppSettings      = globalAppSettings;
     }
 
@@ -59,7 +59,7 @@ public class Office365CalendarService
             .SelectMany(day => ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, getGroup, getActivity,
                 WindowsDayStartShiftHelper.AsStartDateTime(day, dayStartShift),
                 WindowsDayStartShiftHelper.AsEndDateTime(day, dayStartShift),
-                this, _ipe.DecryptPassword, dayStartShift))
+                this, _passwordEncoding.DecryptPassword, dayStartShift))
             .ToArray();
     }
 

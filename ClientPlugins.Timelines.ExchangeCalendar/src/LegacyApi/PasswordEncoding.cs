@@ -5,7 +5,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 /// <summary>
 /// Decodes the Exchange password that timelines saved by older versions keep.
 /// </summary>
-public interface IPE
+public interface IPasswordEncoding
 {
     string DecryptPassword(string encryptedPassword);
 }
@@ -13,7 +13,7 @@ public interface IPE
 /// <summary>
 /// The saved password is the base64 of its UTF-8 bytes.
 /// </summary>
-public class PasswordEncoding : IPE
+public class PasswordEncoding : IPasswordEncoding
 {
     public string DecryptPassword(string encryptedPassword) => Encoding.UTF8.GetString(Convert.FromBase64String(encryptedPassword));
 }
