@@ -21,18 +21,9 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
         }
         set
         {
-            int num;
             // An equal value returns early, before the field is touched or any notification is
             // raised.
             if (isChecked == value)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            if (num == 0)
             {
                 return;
             }
@@ -51,16 +42,7 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
         }
         set
         {
-            int num;
             if (id == value)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            if (num == 0)
             {
                 return;
             }
@@ -77,16 +59,7 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
         }
         set
         {
-            int num;
             if (name == value)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            if (num == 0)
             {
                 return;
             }
@@ -103,18 +76,9 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
         }
         set
         {
-            int num;
             // Color equality compares all channels, so changing only alpha still counts as a
             // change.
             if (calendarColor == value)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            if (num == 0)
             {
                 return;
             }
