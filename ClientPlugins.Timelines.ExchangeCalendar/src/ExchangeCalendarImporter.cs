@@ -112,8 +112,8 @@ public static class ExchangeCalendarImporter
                 // not count as active time.
                 if (item.IsAllDay)
                 {
-                    activity.StartTime = (DateTimeOffset)from;
-                    activity.EndTime = (DateTimeOffset)to;
+                    activity.StartTime = from;
+                    activity.EndTime = to;
                     activity.IsActive = false;
                 }
                 else
@@ -188,16 +188,16 @@ public static class ExchangeCalendarImporter
 
             if (item.IsAllDayEvent)
             {
-                activity.StartTime = (DateTimeOffset)from;
-                activity.EndTime = (DateTimeOffset)to;
+                activity.StartTime = from;
+                activity.EndTime = to;
                 activity.IsActive = false;
             }
             else
             {
                 // Timed items are clipped to the requested range, e.g. 23:00 to 01:00 on a day
                 // ending at midnight keeps 23:00 to 00:00.
-                activity.StartTime = (DateTimeOffset)(from > item.Start.ToLocalTime() ? from : item.Start.ToLocalTime());
-                activity.EndTime = (DateTimeOffset)(to < item.End.ToLocalTime() ? to : item.End.ToLocalTime());
+                activity.StartTime = from > item.Start.ToLocalTime() ? from : item.Start.ToLocalTime();
+                activity.EndTime = to < item.End.ToLocalTime() ? to : item.End.ToLocalTime();
             }
 
             result.Add(activity);

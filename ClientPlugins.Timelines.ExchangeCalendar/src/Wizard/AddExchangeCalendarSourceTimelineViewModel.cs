@@ -167,7 +167,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     public override void OnViewLoaded(bool isReloaded)
     {
         base.OnViewLoaded(isReloaded);
-        if (base.State.EditedTimeline != (Timeline) null)
+        if (base.State.EditedTimeline != null)
         {
             Title = !string.IsNullOrEmpty(base.State.EditedTimeline.DisplayName) ? base.State.EditedTimeline.DisplayName : Translation.Current["Exchange"];
             // Shown as whole seconds in invariant culture, so a decimal separator never depends on
@@ -258,7 +258,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     {
         // A new timeline gets the RGB colour (34, 141, 203). An edited one keeps its existing
         // colour.
-        return base.State.EditedTimeline == (Timeline) null ? ColorHelper.RgbValuesToColor((byte) 34, (byte) 141, (byte) 203) : ((ExchangeCalendarTimeline) base.State.EditedTimeline).Color;
+        return base.State.EditedTimeline == null ? ColorHelper.RgbValuesToColor(34, 141, 203) : ((ExchangeCalendarTimeline) base.State.EditedTimeline).Color;
     }
 
     private bool CanMove()
@@ -267,8 +267,8 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         {
             // A new timeline is created only when none is being edited. In both cases the settings
             // below are written onto the same instance.
-            ExchangeCalendarTimeline exchangeCalendarTimeline = base.State.EditedTimeline != (Timeline) null ? (ExchangeCalendarTimeline) base.State.EditedTimeline : (ExchangeCalendarTimeline) timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.SourceTypeName);
-            if (base.State.EditedTimeline == (Timeline) null)
+            ExchangeCalendarTimeline exchangeCalendarTimeline = base.State.EditedTimeline != null ? (ExchangeCalendarTimeline) base.State.EditedTimeline : (ExchangeCalendarTimeline) timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.SourceTypeName);
+            if (base.State.EditedTimeline == null)
                 exchangeCalendarTimeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
             exchangeCalendarTimeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Office 365"];
             // An empty interval defaults to 3600 seconds, which is one hour.
@@ -286,8 +286,8 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             exchangeCalendarTimeline.SourceAddress = "";
             // At least one checked calendar is required. If none is checked, the timeline is
             // neither added nor updated, and the page reports that it cannot move on.
-            Office365CalendarViewModelItem[] array = CalendarList.Where(a => a.IsChecked).ToArray();
-            if (!array.Any())
+            Office365CalendarViewModelItem[] checkedCalendars = CalendarList.Where(a => a.IsChecked).ToArray();
+            if (!checkedCalendars.Any())
             {
                 ViewHelper.ShowMessage(Application.Current.MainWindow, Translation.Current["Error"], Translation.Current["Office 365 calendar must be selected"], MessageButtons.Ok);
                 NoCalendarsSelectedMessageVisible = true;
@@ -295,13 +295,13 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             else
             {
                 NoCalendarsSelectedMessageVisible = false;
-                exchangeCalendarTimeline.SelectedCalendars = array.Select(a => a.Id).ToArray();
+                exchangeCalendarTimeline.SelectedCalendars = checkedCalendars.Select(a => a.Id).ToArray();
                 // Adds the timeline when none was being edited, otherwise updates it. Either way
                 // the wizard state holds the result before the method returns true.
-                if (base.State.EditedTimeline == (Timeline) null)
-                    base.State.AddTimeline((Timeline) exchangeCalendarTimeline);
+                if (base.State.EditedTimeline == null)
+                    base.State.AddTimeline(exchangeCalendarTimeline);
                 else
-                    base.State.UpdateTimeline((Timeline) exchangeCalendarTimeline);
+                    base.State.UpdateTimeline(exchangeCalendarTimeline);
                 return true;
             }
         }
