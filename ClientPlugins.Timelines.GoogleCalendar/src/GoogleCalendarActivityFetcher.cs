@@ -42,7 +42,7 @@ public class GoogleCalendarActivityFetcher : IActivityFetcher
             // Each day's window comes from the same day-start shift, so one day's end lines up
             // with the next day's start. The shift is read once per enumeration, so a settings
             // change takes effect on the next call.
-            var activities = googleCalendarImporter.GetEvents((timeline as GoogleCalendarTimeline).TimelineKey, () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), (timeline as GoogleCalendarTimeline).CalendarsToShow, WindowsDayStartShiftHelper.AsStartDateTime(date, (TimeSpan)dayStartShift), WindowsDayStartShiftHelper.AsEndDateTime(date, (TimeSpan)dayStartShift));
+            var activities = googleCalendarImporter.GetEvents((timeline as GoogleCalendarTimeline).TimelineKey, () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), (timeline as GoogleCalendarTimeline).CalendarsToShow, WindowsDayStartShiftHelper.AsStartDateTime(date, dayStartShift), WindowsDayStartShiftHelper.AsEndDateTime(date, dayStartShift));
 
             // Latest-ending events come first within a day, to match the newest-day-first walk.
             foreach (var a in activities.OrderByDescending(x => x.EndTime))

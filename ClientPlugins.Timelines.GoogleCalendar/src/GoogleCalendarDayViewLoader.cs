@@ -59,7 +59,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     // Reached only if enumerating the keys itself fails; then every timeline is
                     // reported with a null result and the same exception, even ones already
                     // completed.
-                    onLoadComplete(((IEnumerable<Timeline>)timelinesWithTimestamps.Keys).ToDictionary(a => a, a => (DayViewLoadResult)null), e);
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(a => a, a => (DayViewLoadResult)null), e);
                 }
             });
         }

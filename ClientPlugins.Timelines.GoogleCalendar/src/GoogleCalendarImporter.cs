@@ -50,7 +50,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     // All-day events are kept only when they cover the whole shown day, measured
                     // from its shifted start; timed events always pass.
                     return a.CalendarEvents
-                        .Where(a => !a.IsAllDay || (a.StartTime.DateTime.FromUnshiftedDateTime() <= from.AsStartDate((TimeSpan)dayStartShift) && a.EndTime.DateTime.FromUnshiftedDateTime() >= to.AsStartDate((TimeSpan)dayStartShift)))
+                        .Where(a => !a.IsAllDay || (a.StartTime.DateTime.FromUnshiftedDateTime() <= from.AsStartDate(dayStartShift) && a.EndTime.DateTime.FromUnshiftedDateTime() >= to.AsStartDate(dayStartShift)))
                         .Select(a =>
                         {
                             var result = createActivity();

@@ -299,16 +299,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // Runs SaveTimeline on a worker task that hands it back to the UI thread through the
             // dispatcher, because SaveTimeline sets bound properties and raises change
             // notifications, which must happen on the UI thread.
-            var canMoveToNextPage = await Task.Factory.StartNew<bool>(SaveTimelineOnUiThread);
-
-            return canMoveToNextPage;
+            return await Task.Factory.StartNew<bool>(SaveTimelineOnUiThread);
         }
 
         private async Task<bool> AuthorizeAsync(CancellationToken token)
         {
-            var tempCredentials = await googleCalendarService.GetCredentialsAsync(timelineKey, token);
-
-            credential = tempCredentials;
+            credential = await googleCalendarService.GetCredentialsAsync(timelineKey, token);
 
             return credential != null;
         }
@@ -325,15 +321,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             var editedTimeline = (GoogleCalendarTimeline)State.EditedTimeline;
             if (editedTimeline == null)
             {
-                var calendarList = await googleCalendarService.GetCalendarList(timelineKey);
-
-                CalendarList = calendarList;
+                CalendarList = await googleCalendarService.GetCalendarList(timelineKey);
             }
             else
             {
-                var calendarList = await googleCalendarService.GetCalendarList(editedTimeline.TimelineKey);
-
-                CalendarList = calendarList;
+                CalendarList = await googleCalendarService.GetCalendarList(editedTimeline.TimelineKey);
 
                 // Only calendars whose Id is in the saved list are checked. Ids that are no longer
                 // returned are ignored, and nothing is unchecked.
