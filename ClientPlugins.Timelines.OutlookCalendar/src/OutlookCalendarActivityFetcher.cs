@@ -45,9 +45,9 @@ public class OutlookCalendarActivityFetcher : IActivityFetcher
                 newTimeline.UseCategories,
                 () => this.timelineEntityFactory.Create<Group>(newTimeline),
                 () => this.timelineEntityFactory.Create<Activity>(newTimeline),
-                WindowsDayStartShiftHelper.AsStartDateTime(i, (TimeSpan)dayStartShift),
-                WindowsDayStartShiftHelper.AsEndDateTime(i, (TimeSpan)dayStartShift),
-                (TimeSpan)dayStartShift);
+                WindowsDayStartShiftHelper.AsStartDateTime(i, dayStartShift),
+                WindowsDayStartShiftHelper.AsEndDateTime(i, dayStartShift),
+                dayStartShift);
 
             // Within a day, events with the latest end time come first, matching the newest-first
             // order across days.

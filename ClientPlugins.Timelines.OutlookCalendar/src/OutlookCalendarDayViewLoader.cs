@@ -53,7 +53,7 @@ public class OutlookCalendarDayViewLoader : IDayViewLoader
                                         () => this.timelineEntityFactory.Create<Activity>(newTimeline),
                                         fromLocalTime,
                                         toLocalTime,
-                                        (TimeSpan)globalAppSettings.GetSnapshot(null, false).GetDayStartShift()), Array.Empty<Folder>(), null)),
+                                        globalAppSettings.GetSnapshot(null, false).GetDayStartShift()), Array.Empty<Folder>(), null)),
                             null);
                     }
                     catch (Exception ex)

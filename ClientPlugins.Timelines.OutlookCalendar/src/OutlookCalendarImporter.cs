@@ -190,9 +190,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 							// header; neither gives an empty string.
 							string description = string.IsNullOrEmpty(activityBody) || string.IsNullOrEmpty(activityHtmlBody) ? !string.IsNullOrEmpty(activityBody) ? "Description:" + Environment.NewLine + activityBody : !string.IsNullOrEmpty(activityHtmlBody) ? activityHtmlBody : "" : "Description:" + Environment.NewLine + activityBody + Environment.NewLine + activityHtmlBody;
 
-							string normalizedHtmlDescription = description;
-							activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(normalizedHtmlDescription);
-							activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(normalizedHtmlDescription);
+							activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(description);
+							activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(description);
 
 							// All-day events are stretched over the whole requested period and
 							// marked inactive.

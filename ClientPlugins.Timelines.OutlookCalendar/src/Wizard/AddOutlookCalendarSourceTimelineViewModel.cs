@@ -255,7 +255,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
     private bool CheckTimeline()
     {
-      if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out int updateInterval))
+      if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
       {
         UpdateInterval = "0";
       }

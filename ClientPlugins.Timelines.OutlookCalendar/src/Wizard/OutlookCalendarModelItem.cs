@@ -45,7 +45,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         protected void OnPropertyChanged(string propertyName)
         {
-            this.PropertyChanged(((object)this), new PropertyChangedEventArgs(propertyName));
+            this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }
