@@ -245,16 +245,14 @@ namespace Plugins.CustomTitle
         /// </summary>
         private bool TryToApplyRegexReplacements(string input, string pattern, string replacement, out string output)
         {
-            int I = 0;
-            string R = replacement;
-            var result = Regex.Replace(input, pattern, delegate (Match m) {
+            int matchCount = 0;
+            output = Regex.Replace(input, pattern, delegate (Match m) {
                 // https://learn.microsoft.com/en-us/dotnet/api/system.text.regularexpressions.match.result
-                I++;
+                matchCount++;
                 // Result expands substitutions such as $1 or ${name} against this match.
-                return m.Result(R);
+                return m.Result(replacement);
             });
-            output = result;
-            return I > 0;
+            return matchCount > 0;
         }
 
         public void Dispose()
@@ -367,10 +365,10 @@ namespace Plugins.CustomTitle
                 return null;
             }
 
-            var get = split[index]?.Trim();
-            if (get != null && !string.IsNullOrEmpty(get))
+            var field = split[index]?.Trim();
+            if (field != null && !string.IsNullOrEmpty(field))
             {
-                return get;
+                return field;
             }
 
             return null;
