@@ -41,14 +41,13 @@ public class VisioRetriever : DocumentRetreiverBase
          if (string.IsNullOrEmpty(name))
             return null;
 
-         var newDocumentInfo = new DocumentInfo
+         documentInfo = new DocumentInfo
          {
             DocumentGroupName = Path.GetFileName(name),
             DocumentName = name
          };
 
-         newDocumentInfo.DocumentType = "Email";
-         documentInfo = newDocumentInfo;
+         documentInfo.DocumentType = "Email";
       }
       finally
       {
