@@ -80,7 +80,7 @@ public static class ExchangeCalendarImporter
         {
             // With no calendars selected everything goes into one shared "All" group; otherwise
             // each calendar gets its own group keyed by its name.
-            var group = isAllCalendarsSelected ? getNewGroup().GuessingCalendarGroup() : getNewGroup().FromCalendarData(collection.CalendarData.Name,collection.CalendarData.Color);
+            var group = isAllCalendarsSelected ? getNewGroup().AllCalendarsGroup() : getNewGroup().FromCalendarData(collection.CalendarData.Name,collection.CalendarData.Color);
 
             foreach (var item in collection.Items)
             {
@@ -143,7 +143,7 @@ public static class ExchangeCalendarImporter
         return group;
     }
 
-    private static Group GuessingCalendarGroup(this Group group)
+    private static Group AllCalendarsGroup(this Group group)
     {
         group.DisplayName = "All";
         group.SourceId = "AllCategory";
